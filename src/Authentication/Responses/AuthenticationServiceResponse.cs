@@ -1,0 +1,14 @@
+using System.Text.Json.Serialization;
+
+namespace Solo.Butler.Authentication.Responses;
+
+internal sealed record AuthenticationServiceResponse
+{
+	[JsonPropertyName("authServiceUrl")]
+	public required string AuthServiceUrl { get; init; }
+
+	public static AuthenticationServiceResponse Create(string host, string relative) => new()
+	{
+		AuthServiceUrl = new Uri(new Uri(host), relative).ToString(),
+	};
+}

@@ -1,0 +1,27 @@
+using System.Security.Claims;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Filters;
+
+namespace Solo.Butler.Authorization;
+
+public class AuthorizeIdentifiersAttribute : AuthorizationFilterAttributeBase
+{
+	private string[] _allowedIds;
+
+	public AuthorizeIdentifiersAttribute(params string[] allowedIds)
+	{
+		_allowedIds = allowedIds;
+	}
+
+	protected override void Handle(AuthorizationFilterContext context)
+	{
+		ClaimsPrincipal user = context.HttpContext.User;
+		string value = user.FindFirst("user_id")?.Value;
+		// The user id match is exact and case-sensitive; a missing claim is forbidden, and an
+		// empty list forbids everyone.
+		if (value == null || !((ReadOnlySpan<string>)_allowedIds).Contains(value))
+		{
+			context.Result = new ForbidResult();
+		}
+	}
+}

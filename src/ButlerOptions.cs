@@ -1,0 +1,14 @@
+using System;
+
+namespace Solo.Butler;
+
+/// <summary>
+/// Settings for the service front end; reference properties stay null until configuration sets
+/// them.
+/// </summary>
+public sealed class ButlerOptions
+{
+    public Uri ApiHost { get; set; }
+    public bool UseFakes { get; set; }
+    public string PublicKeyPath { get; set; }
+}

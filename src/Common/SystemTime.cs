@@ -1,0 +1,9 @@
+namespace Solo.Butler.Common;
+
+/// <summary>
+/// Local clock source, swappable behind the interface so expiry checks can be tested.
+/// </summary>
+internal class SystemTime : ISystemTime
+{
+	public DateTime Now => DateTime.Now;
+}

@@ -1,0 +1,43 @@
+using Solo.Butler.Authorization.Models;
+using Solo.Butler.Common.Models;
+using System;
+using System.Linq;
+using System.Security.Claims;
+
+namespace Solo.Butler.Common
+{
+    internal sealed class TokenIdentityProvider : ITokenIdentityProvider
+    {
+        private readonly IJwtValidationService jwtService;
+
+        public TokenIdentityProvider(IJwtValidationService jwtValidationService)
+        {
+            jwtService = jwtValidationService;
+        }
+
+        public TokenIdentityInfo? ExtractInfo(string jwt)
+        {
+            // Passes false as the second flag; a null principal means the token did not pass and
+            // yields null rather than an exception.
+            ClaimsPrincipal? identity = jwtService.GetPrincipalFromValidToken(jwt, false);
+
+            if (identity == null)
+                return null;
+
+            // Every claim except roles is required: a missing claim throws on the null-forgiving
+            // access, and a malformed user_id or unknown account_type throws from Guid.Parse or
+            // Enum.Parse. No role claims give an empty array.
+            TokenIdentityInfo info = new TokenIdentityInfo()
+            {
+                Id = Guid.Parse(identity.FindFirst("user_id")!.Value),
+                Username = identity.FindFirst(ClaimTypes.NameIdentifier)!.Value,
+                Email = identity.FindFirst(ClaimTypes.Email)!.Value,
+                LoginProvider = identity.FindFirst("login_provider")!.Value,
+                AccountType = Enum.Parse<AccountType>(identity.FindFirst("account_type")!.Value),
+                Roles = identity.FindAll(ClaimTypes.Role).Select(x => x.Value).ToArray()
+            };
+
+            return info;
+        }
+    }
+}

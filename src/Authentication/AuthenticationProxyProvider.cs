@@ -7,7 +7,7 @@ using Solo.Butler.Api.Identity;
 namespace Solo.Butler.Authentication;
 
 /// <inheritdoc />
-internal sealed class AuthenticationProxyProvider : IAuthenticationProvider
+internal sealed class AuthenticationProxyProvider : IAuthenticationProvider, IAuthenticationTypeProvider
 {
 	private readonly IMemoryCache _cache;
 	private readonly IButlerAuthApiClient _authClient;

@@ -11,6 +11,7 @@ using Microsoft.IdentityModel.Tokens;
 using Solo.Butler.Api.Identity.RefreshTokens;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
+using ISystemTime = Solo.Butler.Common.Time.ISystemTime;
 
 namespace Solo.Butler.Authentication;
 
@@ -22,18 +23,21 @@ internal sealed class ConfigureJwtBearerOptions : IConfigureNamedOptions<JwtBear
 {
 	private readonly TokenValidationParameters _tokenValidationParameters;
 	private readonly ButlerOptions _butlerOptions;
-	private readonly IButlerAuthApiClient _butlerAuthApiClient;
+	private readonly UserTokenRefreshCoordinator _refreshCoordinator;
+	private readonly ICookieNameProvider _cookieNameProvider;
 	private readonly ISystemTime _systemTime;
 
 	public ConfigureJwtBearerOptions(
 		TokenValidationParameters tokenValidationParameters,
 		ButlerOptions butlerOptions,
-		IButlerAuthApiClient butlerAuthApiClient,
+		UserTokenRefreshCoordinator refreshCoordinator,
+		ICookieNameProvider cookieNameProvider,
 		ISystemTime systemTime)
 	{
 		_tokenValidationParameters = tokenValidationParameters;
 		_butlerOptions = butlerOptions;
-		_butlerAuthApiClient = butlerAuthApiClient;
+		_refreshCoordinator = refreshCoordinator;
+		_cookieNameProvider = cookieNameProvider;
 		_systemTime = systemTime;
 	}
 
@@ -51,7 +55,7 @@ internal sealed class ConfigureJwtBearerOptions : IConfigureNamedOptions<JwtBear
 			{
 				// The token comes from the cookie, not the Authorization header, so header-only
 				// callers are not read here.
-				var token = context.Request.Cookies[CustomCookies.AuthToken];
+				var token = context.Request.Cookies[_cookieNameProvider.GetCurrent()];
 				var tokenPrincipal = GetPrincipalFromToken(token);
 
 				// Missing tokens and tokens that still validate pass through unchanged; only a
@@ -84,7 +88,7 @@ internal sealed class ConfigureJwtBearerOptions : IConfigureNamedOptions<JwtBear
 				// Only an expired token clears the cookie; other failures keep it.
 				if (context.Exception is SecurityTokenExpiredException)
 				{
-					context.Response.Cookies.Delete(CustomCookies.AuthToken);
+					context.Response.Cookies.Delete(_cookieNameProvider.GetCurrent());
 				}
 
 				context.HttpContext.RequestServices.GetRequiredService<ILogger<ConfigureJwtBearerOptions>>()
@@ -103,13 +107,13 @@ internal sealed class ConfigureJwtBearerOptions : IConfigureNamedOptions<JwtBear
 	/// </summary>
 	private async Task<string?> RefreshToken(string token, HttpContext context)
 	{
-		RefreshTokenResponse? response = await _butlerAuthApiClient.RefreshTokenAsync(token);
+		RefreshTokenResponse? response = await _refreshCoordinator.RefreshAsync(token);
 		if (response is null)
 		{
 			return null;
 		}
 
-		context.Response.Cookies.Append(CustomCookies.AuthToken, response.Token, new CookieOptions
+		context.Response.Cookies.Append(_cookieNameProvider.GetCurrent(), response.Token, new CookieOptions
 		{
 			HttpOnly = true,
 			SameSite = SameSiteMode.Strict,

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Filters;
+using Claims = Solo.Butler.Common.WellKnown.JwtClaimNames;
 using Solo.Butler.Authorization.Models;
 
 namespace Solo.Butler.Authorization;

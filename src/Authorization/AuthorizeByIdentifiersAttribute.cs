@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Filters;
+using Claims = Solo.Butler.Common.WellKnown.JwtClaimNames;
 
 namespace Solo.Butler.Authorization;
 

@@ -6,11 +6,11 @@ using System.Linq;
 
 namespace Solo.Butler.Common;
 
-internal sealed class JwtIdentityProvider: IJwtIdentityProvider
+internal sealed class JwtIdentityProvider: Jwt.IJwtIdentityProvider
 {
-    private IJwtValidationService _jwtValidationService;
+    private Jwt.IJwtValidationService _jwtValidationService;
   
-    public JwtIdentityProvider(IJwtValidationService jwtValidationService)
+    public JwtIdentityProvider(Jwt.IJwtValidationService jwtValidationService)
     {
         _jwtValidationService = jwtValidationService;
     }

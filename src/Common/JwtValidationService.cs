@@ -5,7 +5,7 @@ using Microsoft.IdentityModel.Tokens;
 
 namespace Solo.Butler.Common;
 
-internal sealed class JwtValidationService: IJwtValidationService
+internal sealed class JwtValidationService: Jwt.IJwtValidationService
 {
     private readonly TokenValidationParameters _defaultParameters;
 

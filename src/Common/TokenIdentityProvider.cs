@@ -8,9 +8,9 @@ namespace Solo.Butler.Common
 {
     internal sealed class TokenIdentityProvider : ITokenIdentityProvider
     {
-        private readonly IJwtValidationService jwtService;
+        private readonly Jwt.IJwtValidationService jwtService;
 
-        public TokenIdentityProvider(IJwtValidationService jwtValidationService)
+        public TokenIdentityProvider(Jwt.IJwtValidationService jwtValidationService)
         {
             jwtService = jwtValidationService;
         }

@@ -21,6 +21,12 @@ public static class ClaimsPrincipalExtensions
     }
     
     /// <summary>
+    /// A principal that could not be read (null) counts as expired.
+    /// </summary>
+    public static bool HasExpiredOrNull(this ClaimsPrincipal? principal, DateTime referenceTime)
+        => principal is null || principal.HasExpired(referenceTime);
+
+    /// <summary>
     /// Throws if "exp" is absent or repeated, or its value is not an integer.
     /// </summary>
     public static DateTime GetExpirationTime(this ClaimsPrincipal principal)

@@ -32,6 +32,10 @@ using System.Security.Cryptography;
 using Polly.Retry;
 using Polly.NoOp;
 using Solo.Butler.Common.Time;
+using IJwtIdentityProvider = Solo.Butler.Common.Jwt.IJwtIdentityProvider;
+using IJwtValidationService = Solo.Butler.Common.Jwt.IJwtValidationService;
+using ISystemTime = Solo.Butler.Common.Time.ISystemTime;
+using Solo.Butler.Authorization.SystemAccounts;
 namespace Solo.Butler.Extensions;
 
 public static class ServiceCollectionExtensions
@@ -84,15 +88,17 @@ public static class ServiceCollectionExtensions
         IConfiguration? configuration)
     {
         services.AddMemoryCache();
+        services.AddHttpContextAccessor();
 
         services.AddSingleton<ITransportDetailsProvider, TransportDetailsProvider>();
         services.AddSingleton<ICookieNameProvider, CookieNameProvider>();
         services.AddSingleton<ISystemTime, SystemTime>();
 
         services.AddScoped<IButlerPublicHostResolver, ButlerPublicHostResolver>();
-        services.AddScoped<IAuthenticationTypeProvider, AuthenticationTypeProxyProvider>();
+        services.AddScoped<IAuthenticationTypeProvider, AuthenticationProxyProvider>();
         services.AddScoped<IAuthenticationMethodsProvider, AuthenticationMethodsProxyProvider>();
         services.AddScoped<IButlerContext, ButlerContext>();
+        services.AddScoped<IButlerKeyStorageService, KeyStorageService>();
 
         services.AddTransient<ButlerAuthHandler>();
 
@@ -197,6 +203,21 @@ public static class ServiceCollectionExtensions
             })
             .AddJwtBearer();
 
+        services.AddHttpClient<IButlerAuthApiClient, AuthApiClient>(client =>
+            {
+                client.BaseAddress = options.ApiHost;
+            })
+            .ConfigurePrimaryHttpMessageHandler(() => CreateHttpClientHandler(options))
+            .AddSoloTracerHttpHandler();
+
+        services.AddHttpClient<ISystemTokenProvider, SystemTokenProvider>(client =>
+            {
+                client.BaseAddress = options.ApiHost;
+            })
+            .ConfigurePrimaryHttpMessageHandler(() => CreateHttpClientHandler(options))
+            .AddSoloTracerHttpHandler();
+        services.AddTransient<ButlerServiceAuthHandler>();
+
         services.AddHttpClient<IButlerUserApiClient, UserApiClient>(client =>
             {
                 client.BaseAddress = options.ApiHost;
@@ -274,6 +295,7 @@ public static class ServiceCollectionExtensions
         services.AddAuthentication("Test")
             .AddScheme<AuthenticationSchemeOptions, TestAuthenticationHandler>("Test", _ => { });
         
+        services.AddTransient<IButlerAuthApiClient, FakeAuthApiClient>();
         services.AddTransient<IButlerUserApiClient, FakeUserApiClient>();
         services.AddTransient<IButlerSystemAccountApiClient, FakeSystemAccountApiClient>();
         services.AddTransient<IButlerServicesApiClient, FakeServicesApiClient>();

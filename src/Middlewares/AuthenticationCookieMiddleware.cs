@@ -4,6 +4,7 @@ using Microsoft.IdentityModel.Tokens;
 using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
 using System.Threading.Tasks;
+using Solo.Butler.Common;
 using Solo.Butler.Extensions;
 
 namespace Solo.Butler.Middlewares;
@@ -17,7 +18,7 @@ public sealed class AuthenticationCookieMiddleware
         _next = next;
     }
 
-    public async Task InvokeAsync(HttpContext context, TokenValidationParameters parameters, ILogger<AuthenticationCookieMiddleware> logger)
+    public async Task InvokeAsync(HttpContext context, TokenValidationParameters parameters, ICookieNameProvider cookieNameProvider, ILogger<AuthenticationCookieMiddleware> logger)
     {
         // A missing key yields empty values, so SingleOrDefault returns null and the request
         // passes through.
@@ -46,7 +47,7 @@ public sealed class AuthenticationCookieMiddleware
 
         logger.LogDebug("Query Token added to cookies");
 
-        await context.Response.Cookies.AddAuthTokenAsync(token, parameters);
+        await context.Response.Cookies.AddAuthTokenAsync(parameters, cookieNameProvider.GetCurrent(), token);
 
         await _next(context);
     }

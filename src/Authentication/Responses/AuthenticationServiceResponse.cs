@@ -7,8 +7,8 @@ internal sealed record AuthenticationServiceResponse
 	[JsonPropertyName("authServiceUrl")]
 	public required string AuthServiceUrl { get; init; }
 
-	public static AuthenticationServiceResponse Create(string host, string relative) => new()
+	public static AuthenticationServiceResponse Create(Uri host, string relative) => new()
 	{
-		AuthServiceUrl = new Uri(new Uri(host), relative).ToString(),
+		AuthServiceUrl = new Uri(host, relative).ToString(),
 	};
 }

@@ -35,7 +35,7 @@ internal sealed class KeyStorageService : IButlerKeyStorageService
 			// The cache entry has no expiration, so the first key obtained is kept for the life of
 			// the cache. A change to the file or remote key is not seen until then.
 			return await _cache.GetOrCreateAsync(
-				key: Routes.Public.PublicKey,
+				key: WellKnown.Routes.Public.PublicKey,
 				factory: async _ =>
 				{
 					return await GetPublicKeyInternalAsync(ct);

@@ -200,7 +200,7 @@ public static class ButlerServerApp
             app.MapPost($"{prefix}/api/v1/user/refreshToken", (TokenRequest request) => RefreshAsync(request.Token, settings.Users));
         }
 
-        app.MapPost("public/api/v1/user/logout", (HttpContext context) => LogoutAsync(context.Request.Cookies[CookieName]));
+        app.MapPost("public/api/v1/user/logout", (HttpRequest request) => LogoutAsync(request.Cookies[CookieName]));
         app.MapPost("service/api/v1/user/initiateLogout", (JwtRequest request) => LogoutAsync(request.Jwt));
 
         app.MapGet("public/api/v1/user/info", async (HttpContext context) =>

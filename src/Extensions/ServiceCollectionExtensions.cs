@@ -306,6 +306,7 @@ public static class ServiceCollectionExtensions
         if(!options.UseHybridFakes)
         {
             services.AddSingleton<ITokenValidationParametersFactory, FakeTokenValidationParametersFactory>();
+            services.AddSingleton(x => x.GetRequiredService<ITokenValidationParametersFactory>().Create());
             services.AddTransient<IButlerPublicKeyProvider, FakePublicKeyProvider>();
         }
 

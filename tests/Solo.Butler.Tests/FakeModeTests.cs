@@ -1,34 +1,58 @@
 using System.Net;
 using System.Net.Http.Json;
-using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.TestHost;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Hosting;
+using Microsoft.IdentityModel.JsonWebTokens;
+using Solo.Butler.Api;
+using Solo.Butler.Authentication;
 using Solo.Butler.Common;
 using Solo.Butler.Common.WellKnown;
-using Solo.Butler.Endpoints;
-using Solo.Butler.Extensions;
 
 namespace Solo.Butler.Tests;
 
-public sealed class FakeModeTests
+public sealed class FakeModeTests(Stub stub) : IClassFixture<Stub>
 {
+    private const string FakeUserId = "25fa1bd3-8902-49e1-9f8d-74103030acd7";
+
     [Fact]
     public async Task Login_answers_the_fake_token_and_sets_the_current_cookie()
     {
-        var builder = WebApplication.CreateBuilder();
-        builder.WebHost.UseTestServer();
-        builder.Host.UseDefaultServiceProvider(o => { o.ValidateOnBuild = true; o.ValidateScopes = true; });
-        builder.Services.AddButler(o => o.UseFakes = true);
-        await using var app = builder.Build();
-        app.MapButlerLogin();
-        await app.StartAsync();
+        await using var app = await Service.StartAsync(new() { ["Butler:UseFakes"] = "true" });
 
         using var response = await app.GetTestClient().PostAsJsonAsync("/api/butler/login", new { login = "any", password = "any" });
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Equal(Fakes.Token, (await response.Content.ReadFromJsonAsync<Dictionary<string, string>>())!["jwt"]);
-        var cookieName = app.Services.GetRequiredService<ICookieNameProvider>().GetCurrent();
-        Assert.StartsWith($"{cookieName}={Fakes.Token};", response.Headers.GetValues("Set-Cookie").Single());
+        Assert.Equal("solo_authToken", Service.CookieName(app));
+        Assert.Equal(Fakes.Token, response.SetCookie(app));
+    }
+
+    [Fact]
+    public async Task The_test_scheme_signs_every_request_in_as_the_fake_user_and_the_fake_clients_answer()
+    {
+        await using var app = await Service.StartAsync(new() { ["Butler:UseFakes"] = "true" });
+
+        Assert.Equal(FakeUserId, await (await app.SendAsync(HttpMethod.Get, "/api/me")).Content.ReadAsStringAsync());
+        var context = app.Get<IButlerContext>();
+        Assert.Equal("test user", (await context.User.GetUserInfoAsync(Guid.NewGuid())).Value.Username);
+        Assert.Equal(Fakes.PublicKey, (await context.Service.GetPublicKeyAsync()).Value.Key);
+        Assert.Equal(FakeUserId, context.IdentityProvider.Get(string.Empty).Id.ToString());
+#pragma warning disable CS0618
+        Assert.Equal("Jwt", await app.Get<IAuthenticationTypeProvider>().GetAuthenticationTypeAsync());
+#pragma warning restore CS0618
+    }
+
+    [Fact]
+    public async Task Hybrid_fakes_keep_the_real_key_and_validation_parameters()
+    {
+        var settings = Service.Settings(stub, confidential: false);
+        settings["Butler:UseFakes"] = "true";
+        settings["Butler:UseHybridFakes"] = "true";
+        await using var app = await Service.StartAsync(settings);
+
+        var parameters = app.Get<ITokenValidationParametersFactory>().Create();
+
+        Assert.True((await new JsonWebTokenHandler().ValidateTokenAsync(stub.TokenFor(stub.Alice), parameters)).IsValid);
+        Assert.False((await new JsonWebTokenHandler().ValidateTokenAsync(Fakes.Token, parameters)).IsValid);
+        Assert.Equal(FakeUserId, await (await app.SendAsync(HttpMethod.Get, "/api/me")).Content.ReadAsStringAsync());
     }
 }

@@ -72,12 +72,7 @@ public static class ServiceTokenAudienceValidator
                 return false;
             }
 
-            if (accountType == "Integration")
-            {
-                return true;
-            }
-
-            if (accountType != "User")
+            if (accountType is not ("User" or "Integration"))
             {
                 return false;
             }

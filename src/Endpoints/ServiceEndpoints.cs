@@ -43,11 +43,18 @@ public static class ServiceEndpoints
 
     public static IEndpointRouteBuilder MapButlerCodeExchange(this IEndpointRouteBuilder builder, string route = "/api/butler/exchangeCode")
     {
-        builder.MapPost(route, async (HttpContext context, IButlerContext butlerContext, ICookieNameProvider cookieNameProvider, ITokenValidationParametersFactory parametersFactory, [FromQuery] string code) =>
+        builder.MapPost(route, async (HttpContext context, IButlerContext butlerContext, ICookieNameProvider cookieNameProvider, ITokenValidationParametersFactory parametersFactory, [FromQuery] Guid code) =>
         {
-            var response = await butlerContext.User.ExchangeAuthorizationCodeAsync(Guid.Parse(code));
+            var response = await butlerContext.User.ExchangeAuthorizationCodeAsync(code);
+
+            if (response.Failed)
+            {
+                return CreateFailureResult(response.Error.Value);
+            }
             
             await context.Response.Cookies.AddAuthTokenAsync(parametersFactory.Create(), cookieNameProvider.GetCurrent(), response.Value.Token);
+
+            return Results.Empty;
         });
         
         return builder;

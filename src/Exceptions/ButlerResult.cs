@@ -9,7 +9,7 @@ namespace Solo.Butler.Exceptions
     /// </summary>
     public sealed class ButlerResult : ButlerResultBase
     {
-        private ButlerResult(bool succeeded, HttpStatusCode statusCode = default, Error error = default) : base(succeeded, statusCode, error)
+        private ButlerResult(bool succeeded, HttpStatusCode statusCode = default, Error? error = null) : base(succeeded, statusCode, error)
         {
         }
 
@@ -44,13 +44,13 @@ namespace Solo.Butler.Exceptions
 
         public bool Failed => !Succeeded;
 
-        internal ButlerResultBase(bool succeeded, HttpStatusCode statusCode = default, Error error = default)
+        internal ButlerResultBase(bool succeeded, HttpStatusCode statusCode = default, Error? error = null)
         {
             Succeeded = succeeded;
             Error = error;
             // With an error, its status code wins over the one passed in, so the status always
             // matches the error.
-            StatusCode = error == default ? statusCode : error.StatusCode;
+            StatusCode = error is null ? statusCode : error.Value.StatusCode;
         }
     }
     
@@ -62,7 +62,7 @@ namespace Solo.Butler.Exceptions
     {
         public T Value { get; }
 
-        private ButlerValueResult(T value, bool succeeded, HttpStatusCode statusCode = default, Error error = default) : base(succeeded, statusCode, error)
+        private ButlerValueResult(T value, bool succeeded, HttpStatusCode statusCode = default, Error? error = null) : base(succeeded, statusCode, error)
         {
             Value = value;
         }

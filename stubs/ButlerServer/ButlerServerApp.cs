@@ -218,8 +218,9 @@ public static class ButlerServerApp
             ? Failure(404, "Not found.")
             : Results.Json(new { methods = settings.AuthenticationMethods }));
 
-        app.MapPost("public/api/v1/user/notifications/subscribe", (SubscribeRequest request) =>
-            string.IsNullOrWhiteSpace(request.InstanceId) ? Failure(400, "instanceId is required.") : Results.NoContent());
+        app.MapPost("public/api/v1/user/notifications/subscribe", async (HttpRequest http, SubscribeRequest request) =>
+            await tokens.ReadAsync(http.Cookies[CookieName], true) is null ? Failure(401, "Not signed in.")
+                : string.IsNullOrWhiteSpace(request.InstanceId) ? Failure(400, "instanceId is required.") : Results.NoContent());
 
         app.MapPost("service/api/v1/account/login", (LoginRequest request) =>
             Find(settings.SystemAccounts, request.Login, request.Password) is { } account

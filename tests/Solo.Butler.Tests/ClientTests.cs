@@ -9,6 +9,7 @@ using Microsoft.IdentityModel.JsonWebTokens;
 using OpenIddict.Validation.AspNetCore;
 using Solo.Butler.Api;
 using Solo.Butler.Api.Common;
+using Solo.Butler.Api.Identity;
 using Solo.Butler.Api.Notifications;
 using Solo.Butler.Authorization.Models;
 using Solo.Butler.Authorization.SystemAccounts;
@@ -50,6 +51,23 @@ public sealed class ClientTests(Stub stub) : IClassFixture<Stub>
     }
 
     [Fact]
+    public async Task User_cookies_go_only_with_the_call_made_for_that_user()
+    {
+        await using var app = await Service.StartAsync(Service.Settings(stub, confidential: false));
+        var auth = app.Get<IButlerAuthApiClient>();
+        var user = app.Get<IButlerContext>().User;
+        string alice = stub.TokenFor(stub.Alice, 50), bob = stub.TokenFor(stub.Bob, 40), alice2 = stub.TokenFor(stub.Alice, 30);
+        stub.Cookies.Clear();
+
+        Assert.Equal("alice", (await auth.GetUserInfoAsync(AuthorizationContext.Create(alice))).Value.Username);
+        Assert.Equal(HttpStatusCode.NoContent, (await auth.LogoutAsync(AuthorizationContext.Create(alice))).StatusCode);
+        Assert.Equal("bob", (await auth.GetUserInfoAsync(AuthorizationContext.Create(bob))).Value.Username);
+        Assert.Equal(HttpStatusCode.NoContent, (await user.InitiateLogoutAsync(AuthorizationContext.Create(bob))).StatusCode);
+        Assert.Equal(HttpStatusCode.NoContent, (await user.InitiateLogoutAsync(AuthorizationContext.Create(alice2))).StatusCode);
+        Assert.Equal(new[] { alice, alice, bob, bob, alice2 }.Select(x => $"solo_authToken={x}"), stub.Cookies);
+    }
+
+    [Fact]
     public async Task System_account_token_is_logged_in_once_reused_refreshed_and_added_by_the_handler()
     {
         await using var app = await Service.StartAsync(Service.Settings(stub));
@@ -70,13 +88,14 @@ public sealed class ClientTests(Stub stub) : IClassFixture<Stub>
     }
 
     [Fact]
-    public async Task Subscribing_to_notifications_succeeds_and_an_empty_instance_id_comes_back_failed()
+    public async Task Subscribing_to_notifications_succeeds_for_the_contexts_user_and_an_empty_instance_id_or_a_foreign_token_comes_back_failed()
     {
         await using var app = await Service.StartAsync(Service.Settings(stub));
         var client = app.Get<IButlerNotificationsApiClient>();
         var context = AuthorizationContext.Create(stub.TokenFor(stub.Alice));
 
         Assert.Equal(HttpStatusCode.NoContent, (await client.SubscribeAsync(context, new() { InstanceId = "instance-1" })).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await client.SubscribeAsync(AuthorizationContext.Create(Fakes.Token), new() { InstanceId = "instance-1" })).StatusCode);
 
         var failed = await client.SubscribeAsync(context, new() { InstanceId = "" });
         Assert.True(failed.Failed);

@@ -42,7 +42,8 @@ public sealed class RuleTests
     [InlineData("JWT", ServiceToken, "", true)]
     [InlineData("JWT", $$"""{"account_type":"Service","user_id":"{{UserId}}","login_provider":"Basic","client_id":"c"}""", "", false)]
     [InlineData("JWT", """{"account_type":"Service","user_id":"not-a-guid","login_provider":"Basic"}""", "", false)]
-    [InlineData("JWT", """{"account_type":"Integration"}""", "", true)]
+    [InlineData("JWT", """{"account_type":"Integration","aud":"svc"}""", "", true)]
+    [InlineData("JWT", """{"account_type":"Integration","aud":"foreign"}""", "", false)]
     [InlineData("JWT", """{"account_type":"Other","aud":"svc"}""", "", false)]
     [InlineData("JWT", """{"account_type":"User","aud":"svc"}""", "", true)]
     [InlineData("JWT", """{"account_type":"User","aud":"extra"}""", "", true)]
@@ -134,6 +135,7 @@ public sealed class RuleTests
     {
         var value = await Response(HttpStatusCode.Created, $$"""{"id":"{{UserId}}","color":"Green"}""").ReadAsResultAsync<Dictionary<string, JsonElement>>();
         Assert.Equal((HttpStatusCode.Created, "Green"), (value.StatusCode, value.Value["color"].GetString()));
+        Assert.Null(value.Error);
         Assert.Equal(Color.Green, (await Response(HttpStatusCode.OK, "\"Green\"").ReadAsResultAsync<Color>()).Value);
         Assert.Equal(Guid.Parse(UserId), (await Response(HttpStatusCode.OK, $"\"{UserId.ToUpperInvariant()}\"").ReadAsResultAsync<Guid>()).Value);
 

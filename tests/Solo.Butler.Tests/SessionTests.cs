@@ -44,7 +44,7 @@ public sealed class SessionTests(Stub stub) : IClassFixture<Stub>
     }
 
     [Fact]
-    public async Task Code_exchange_turns_a_login_code_into_the_cookie()
+    public async Task Code_exchange_turns_a_login_code_into_the_cookie_and_an_unknown_code_answers_the_servers_failure()
     {
         await using var app = await Service.StartAsync(Service.Settings(stub));
         using var login = await stub.Http.PostAsJsonAsync("public/api/v1/user/login",
@@ -55,6 +55,11 @@ public sealed class SessionTests(Stub stub) : IClassFixture<Stub>
         var cookie = response.SetCookie(app);
         Assert.NotNull(cookie);
         Assert.Equal(stub.Alice.Id.ToString(), await (await app.SendAsync(HttpMethod.Get, "/api/me", cookie)).Content.ReadAsStringAsync());
+
+        using var unknown = await app.SendAsync(HttpMethod.Post, $"/api/butler/exchangeCode?code={Guid.NewGuid()}");
+        Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
+        Assert.Equal("Unknown or used authorization code.", await ReadAsync(unknown, "message"));
+        Assert.Null(unknown.SetCookie(app));
     }
 
     [Fact]

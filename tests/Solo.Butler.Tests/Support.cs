@@ -28,6 +28,11 @@ public sealed class Stub : IAsyncLifetime
     public string[] Args { get; init; } = [];
 
     public ConcurrentQueue<string> Paths { get; } = new();
+
+    /// <summary>
+    /// The Cookie headers of the requests that carry one.
+    /// </summary>
+    public ConcurrentQueue<string> Cookies { get; } = new();
     public Uri ApiHost => new(_app.Urls.First() + "/");
     public ButlerTokens Tokens => _app.Services.GetRequiredService<ButlerTokens>();
     public ButlerServerSettings Settings => _app.Services.GetRequiredService<IOptions<ButlerServerSettings>>().Value;
@@ -49,6 +54,11 @@ public sealed class Stub : IAsyncLifetime
         _app.Use(async (context, next) =>
         {
             Paths.Enqueue(context.Request.Path.Value!.TrimStart('/'));
+            if (context.Request.Headers.Cookie.ToString() is { Length: > 0 } cookie)
+            {
+                Cookies.Enqueue(cookie);
+            }
+
             if (context.Request.Path.Value.EndsWith("refreshToken"))
             {
                 await Task.Delay(300);

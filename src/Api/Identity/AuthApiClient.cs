@@ -27,11 +27,11 @@ internal sealed class AuthApiClient : IButlerAuthApiClient
 		AuthorizationContext authorizationContext,
 		CancellationToken ct = default)
 	{
-		// The cookies go onto the shared HttpClient's default headers, so they affect later
-		// requests made with that client too.
-		_http.DefaultRequestHeaders.AddAuthorizationCookies(_http.BaseAddress, authorizationContext);
+		// The cookies go onto this request alone, not onto the shared HttpClient's default headers.
+		using var request = new HttpRequestMessage(HttpMethod.Get, Routes.Public.UserInfo);
+		request.Headers.AddAuthorizationCookies(_http.BaseAddress, authorizationContext);
 
-		using var response = await _http.GetAsync(Routes.Public.UserInfo, ct);
+		using var response = await _http.SendAsync(request, ct);
 		return await response.ReadAsResultAsync<UserInfo>(ct);
 	}
 
@@ -68,19 +68,19 @@ internal sealed class AuthApiClient : IButlerAuthApiClient
 	/// <inheritdoc />
 	public async Task<ButlerResult> LogoutAsync(AuthorizationContext authorizationContext, CancellationToken ct = default)
 	{
-		// The default headers are changed here too; the logout request is sent with no body.
-		_http.DefaultRequestHeaders.AddAuthorizationCookies(_http.BaseAddress, authorizationContext);
+		// The cookies go onto this request alone; the logout request is sent with no body.
+		using var request = new HttpRequestMessage(HttpMethod.Post, Routes.Public.Logout);
+		request.Headers.AddAuthorizationCookies(_http.BaseAddress, authorizationContext);
 
-		// This response is not disposed, unlike the ones in the other methods.
-		var response = await _http.PostAsync(Routes.Public.Logout, content: null, ct);
+		using var response = await _http.SendAsync(request, ct);
 		return await response.ReadAsResultAsync(ct);
 	}
 
 	/// <inheritdoc />
 	public async Task<ButlerValueResult<string>> GetAuthenticationTypeAsync(CancellationToken ct = default)
 	{
-		// This response is not disposed either; the result gives the type as a plain string.
-		var response = await _http.GetAsync(Routes.Public.AuthenticationType, ct);
+		// The result gives the type as a plain string.
+		using var response = await _http.GetAsync(Routes.Public.AuthenticationType, ct);
 		return await response.ReadAsResultAsync<string>(ct);
 	}
 }

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using Microsoft.Extensions.Caching.Memory;
+using Microsoft.Extensions.Logging;
 using Solo.Butler.Api.Common;
 using Solo.Butler.Api.Identity.RefreshTokens;
 using Solo.Butler.Extensions;
@@ -8,7 +9,7 @@ using Solo.Butler.Extensions;
 namespace Solo.Butler.Api.Identity;
 
 internal sealed class ButlerAuthApiClient
-    (HttpClient httpClient, IMemoryCache cache, ILogger<ButlerAuthApiClient> logger) : IButlerAuthApiClient
+    (HttpClient httpClient, IMemoryCache cache, ILogger<ButlerAuthApiClient> logger)
 {
     public async Task<string?> GetPublicKeyAsync(CancellationToken ct = default)
     {
@@ -50,7 +51,9 @@ internal sealed class ButlerAuthApiClient
 
     public async Task LogoutAsync(AuthorizationContext authorizationContext, CancellationToken ct = default)
     {
-        httpClient.DefaultRequestHeaders.AddAuthorizationCookies(httpClient.BaseAddress, authorizationContext);
-        await httpClient.PostAsync("api/site/v1/user/logout", null, ct);
+        using var request = new HttpRequestMessage(HttpMethod.Post, "api/site/v1/user/logout");
+        request.Headers.AddAuthorizationCookies(httpClient.BaseAddress, authorizationContext);
+        using var response = await httpClient.SendAsync(request, ct);
+        response.EnsureSuccessStatusCode();
     }
 }

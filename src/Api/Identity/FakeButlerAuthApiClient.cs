@@ -3,7 +3,7 @@ using Solo.Butler.Api.Identity.RefreshTokens;
 
 namespace Solo.Butler.Api.Identity;
 
-internal sealed class FakeButlerAuthApiClient : IButlerAuthApiClient
+internal sealed class FakeButlerAuthApiClient
 {
     /// <summary>
     /// Fixed key, so no network call or caching takes place.

@@ -192,11 +192,12 @@ internal sealed class UserApiClient : IButlerUserApiClient
     private async Task<ButlerResult> InitiateObsoleteLogoutAsync(AuthorizationContext userContext, CancellationToken ct)
     {
         // Кладет все необходимые куки в заголовоки запроса
-        this._httpClient.DefaultRequestHeaders.AddAuthorizationCookies(this._httpClient.BaseAddress, userContext);
+        using var request = new HttpRequestMessage(HttpMethod.Post, Routes.Public.InitiateLogout);
+        request.Headers.AddAuthorizationCookies(this._httpClient.BaseAddress, userContext);
 
         // The request is sent with no body; the cookies added above are the only thing that
         // identifies the user.
-        using var response = await this._httpClient.PostAsync(Routes.Public.InitiateLogout, default(HttpContent), ct);
+        using var response = await this._httpClient.SendAsync(request, ct);
 
         return await response.ReadAsResultAsync(ct);
     }

@@ -19,8 +19,12 @@ internal sealed class ButlerNotificationsApiClient
     {
         try
         {
-            httpClient.DefaultRequestHeaders.AddAuthorizationCookies(httpClient.BaseAddress, context);
-            using var response = await httpClient.PostAsJsonAsync("api/user/notifications/subscribe", request, ct);
+            using var message = new HttpRequestMessage(HttpMethod.Post, "api/user/notifications/subscribe")
+            {
+                Content = JsonContent.Create(request)
+            };
+            message.Headers.AddAuthorizationCookies(httpClient.BaseAddress, context);
+            using var response = await httpClient.SendAsync(message, ct);
             response.EnsureSuccessStatusCode();
         }
         catch (HttpRequestException exception)

@@ -1,13 +1,14 @@
 using Solo.Butler.Api.Common;
 using Solo.Butler.Api.Notifications.Subscription;
+using Solo.Butler.Exceptions;
 
 namespace Solo.Butler.Api.Notifications;
 
 internal sealed class FakeButlerNotificationsApiClient : IButlerNotificationsApiClient
 {
-    public Task SubscribeAsync(
+    public Task<ButlerResult> SubscribeAsync(
         AuthorizationContext context,
         SubscribeToNotificationsRequest request,
         CancellationToken ct = default)
-        => Task.CompletedTask;
+        => Task.FromResult(ButlerResult.Success());
 }

@@ -26,9 +26,13 @@ internal sealed class NotificationsApiClient : IButlerNotificationsApiClient
     /// <inheritdoc />
     public async Task<ButlerResult> SubscribeAsync(AuthorizationContext context, SubscribeToNotificationsRequest request, CancellationToken ct = default)
     {
-        // The authorization context is accepted but never used here, so the request carries only
-        // what the HttpClient already has configured.
-        using var response = await this._httpClient.PostAsJsonAsync(Routes.Public.SubscribeToNotifications, request, ct);
+        // The context's cookies go onto this request alone, so the subscription is made for its user.
+        using var message = new HttpRequestMessage(HttpMethod.Post, Routes.Public.SubscribeToNotifications)
+        {
+            Content = JsonContent.Create(request)
+        };
+        message.Headers.AddAuthorizationCookies(this._httpClient.BaseAddress, context);
+        using var response = await this._httpClient.SendAsync(message, ct);
 
         // Failures come back as a failed ButlerResult rather than an exception; the response is
         // disposed once this has been read.

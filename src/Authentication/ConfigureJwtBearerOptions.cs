@@ -41,7 +41,7 @@ internal sealed class ConfigureJwtBearerOptions : IConfigureNamedOptions<JwtBear
 		_systemTime = systemTime;
 	}
 
-	public void Configure(JwtBearerOptions options) => Configure("Bearer", options);
+	public void Configure(JwtBearerOptions options) => Configure(JwtBearerDefaults.AuthenticationScheme, options);
 
 	public void Configure(string name, JwtBearerOptions options)
 	{

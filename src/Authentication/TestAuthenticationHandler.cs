@@ -6,6 +6,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
 using Solo.Butler.Common.Jwt;
+using Claims = Solo.Butler.Common.WellKnown.JwtClaimNames;
 
 namespace Solo.Butler.Authentication;
 
@@ -34,11 +35,11 @@ internal sealed class TestAuthenticationHandler : AuthenticationHandler<Authenti
 		// The same claims that JwtIdentityProvider reads from a real token.
 		var claims = new List<Claim>
 		{
-			new("user_id", info.Id.ToString()),
+			new(Claims.UserId, info.Id.ToString()),
 			new(ClaimTypes.NameIdentifier, info.Username),
 			new(ClaimTypes.Email, info.Email),
-			new("login_provider", info.LoginProvider),
-			new("account_type", info.AccountType.ToString()),
+			new(Claims.LoginProvider, info.LoginProvider),
+			new(Claims.AccountType, info.AccountType.ToString()),
 		};
 		claims.AddRange(info.Roles.Select(role => new Claim(ClaimTypes.Role, role)));
 

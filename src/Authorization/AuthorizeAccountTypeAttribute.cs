@@ -2,6 +2,7 @@ using System.Security.Claims;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Solo.Butler.Authorization.Models;
+using Claims = Solo.Butler.Common.WellKnown.JwtClaimNames;
 
 namespace Solo.Butler.Authorization;
 
@@ -22,7 +23,7 @@ public class AuthorizeAccountTypeAttribute : AuthorizationFilterAttributeBase
 		ClaimsPrincipal user = context.HttpContext.User;
 		// A missing claim parses from an empty string and fails, so callers without an account
 		// type are forbidden; unparseable values are forbidden too.
-		if (!Enum.TryParse<AccountType>(user.FindFirst("account_type")?.Value ?? string.Empty, out AccountType accountType)
+		if (!Enum.TryParse<AccountType>(user.FindFirst(Claims.AccountType)?.Value ?? string.Empty, out AccountType accountType)
 			|| !((ReadOnlySpan<AccountType>)_allowedAccountTypes).Contains(accountType))
 		{
 			context.Result = new ForbidResult();

@@ -1,6 +1,7 @@
 using System.Security.Claims;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
+using Claims = Solo.Butler.Common.WellKnown.JwtClaimNames;
 
 namespace Solo.Butler.Authorization;
 
@@ -16,7 +17,7 @@ public class AuthorizeIdentifiersAttribute : AuthorizationFilterAttributeBase
 	protected override void Handle(AuthorizationFilterContext context)
 	{
 		ClaimsPrincipal user = context.HttpContext.User;
-		string value = user.FindFirst("user_id")?.Value;
+		string value = user.FindFirst(Claims.UserId)?.Value;
 		// The user id match is exact and case-sensitive; a missing claim is forbidden, and an
 		// empty list forbids everyone.
 		if (value == null || !((ReadOnlySpan<string>)_allowedIds).Contains(value))

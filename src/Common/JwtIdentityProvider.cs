@@ -3,6 +3,8 @@ using Solo.Butler.Authorization.Models;
 
 using System;
 using System.Linq;
+using System.Security.Claims;
+using Claims = Solo.Butler.Common.WellKnown.JwtClaimNames;
 
 namespace Solo.Butler.Common;
 
@@ -23,13 +25,13 @@ internal sealed class JwtIdentityProvider: Jwt.IJwtIdentityProvider
         
         return new TokenIdentityInfo
         {
-            Id = Guid.Parse(claimsPrincipal.FindFirst("user_id")!.Value),
-            Username = claimsPrincipal.FindFirst("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier")!.Value,
-            Email = claimsPrincipal.FindFirst("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress")!.Value,
-            LoginProvider = claimsPrincipal.FindFirst("login_provider")!.Value,
-            AccountType = Enum.Parse<AccountType>(claimsPrincipal.FindFirst("account_type")!.Value),
+            Id = Guid.Parse(claimsPrincipal.FindFirst(Claims.UserId)!.Value),
+            Username = claimsPrincipal.FindFirst(ClaimTypes.NameIdentifier)!.Value,
+            Email = claimsPrincipal.FindFirst(ClaimTypes.Email)!.Value,
+            LoginProvider = claimsPrincipal.FindFirst(Claims.LoginProvider)!.Value,
+            AccountType = Enum.Parse<AccountType>(claimsPrincipal.FindFirst(Claims.AccountType)!.Value),
             Roles = claimsPrincipal
-                .FindAll("http://schemas.microsoft.com/ws/2008/06/identity/claims/role")
+                .FindAll(ClaimTypes.Role)
                 .Select(x => x.Value)
                 .ToArray()
         };

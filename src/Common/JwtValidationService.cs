@@ -34,7 +34,7 @@ internal sealed class JwtValidationService: Jwt.IJwtValidationService
     private static bool IsJwtWithValidSecurityAlgorithm(SecurityToken validatedToken)
     {
         return (validatedToken is JwtSecurityToken jwtSecurityToken) &&
-               jwtSecurityToken.Header.Alg.Equals("RS256", StringComparison.InvariantCultureIgnoreCase);
+               jwtSecurityToken.Header.Alg.Equals(SecurityAlgorithms.RsaSha256, StringComparison.InvariantCultureIgnoreCase);
     }
     
     public JwtValidationService(TokenValidationParameters referenceParameters)

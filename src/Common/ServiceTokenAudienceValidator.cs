@@ -5,6 +5,7 @@ using System.Security.Claims;
 using System.Text.Json;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
+using Claims = Solo.Butler.Common.WellKnown.JwtClaimNames;
 
 namespace Solo.Butler.Common;
 
@@ -29,7 +30,7 @@ public static class ServiceTokenAudienceValidator
             return false;
         }
 
-        var accountType = claims.FirstOrDefault(x => x.Type == "account_type")?.Value;
+        var accountType = claims.FirstOrDefault(x => x.Type == Claims.AccountType)?.Value;
         var audienceValues = audiences.ToArray();
 
         if (string.Equals(tokenType, "at+jwt", System.StringComparison.OrdinalIgnoreCase))
@@ -62,8 +63,8 @@ public static class ServiceTokenAudienceValidator
         {
             if (accountType == "Service")
             {
-                if (claims.Any(x => x.Type == "user_id" && System.Guid.TryParse(x.Value, out _)) &&
-                    claims.Any(x => x.Type == "login_provider") &&
+                if (claims.Any(x => x.Type == Claims.UserId && System.Guid.TryParse(x.Value, out _)) &&
+                    claims.Any(x => x.Type == Claims.LoginProvider) &&
                     claims.All(x => x.Type is not ("client_id" or "scope")))
                 {
                     return true;

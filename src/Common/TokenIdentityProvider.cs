@@ -3,6 +3,7 @@ using Solo.Butler.Common.Models;
 using System;
 using System.Linq;
 using System.Security.Claims;
+using Claims = Solo.Butler.Common.WellKnown.JwtClaimNames;
 
 namespace Solo.Butler.Common
 {
@@ -29,11 +30,11 @@ namespace Solo.Butler.Common
             // Enum.Parse. No role claims give an empty array.
             TokenIdentityInfo info = new TokenIdentityInfo()
             {
-                Id = Guid.Parse(identity.FindFirst("user_id")!.Value),
+                Id = Guid.Parse(identity.FindFirst(Claims.UserId)!.Value),
                 Username = identity.FindFirst(ClaimTypes.NameIdentifier)!.Value,
                 Email = identity.FindFirst(ClaimTypes.Email)!.Value,
-                LoginProvider = identity.FindFirst("login_provider")!.Value,
-                AccountType = Enum.Parse<AccountType>(identity.FindFirst("account_type")!.Value),
+                LoginProvider = identity.FindFirst(Claims.LoginProvider)!.Value,
+                AccountType = Enum.Parse<AccountType>(identity.FindFirst(Claims.AccountType)!.Value),
                 Roles = identity.FindAll(ClaimTypes.Role).Select(x => x.Value).ToArray()
             };
 

@@ -1,4 +1,5 @@
 using System.Security.Claims;
+using Solo.Butler.Common.WellKnown;
 
 namespace Solo.Butler.Extensions;
 
@@ -32,7 +33,7 @@ public static class ClaimsPrincipalExtensions
     public static DateTime GetExpirationTime(this ClaimsPrincipal principal)
     {
         return LocalTimeConverter
-            .UnixToLocal(long.Parse(principal.Claims.Single(x => x.Type == "exp").Value));
+            .UnixToLocal(long.Parse(principal.Claims.Single(x => x.Type == JwtClaimNames.Exp).Value));
     }
     
     public static TimeSpan GetRemainingLifetime(this ClaimsPrincipal principal, DateTime referenceTime)
@@ -45,7 +46,7 @@ public static class ClaimsPrincipalExtensions
 
     public static DateTime? GetSlidingExpirationTime(this ClaimsPrincipal principal)
     {
-        var exp = principal.Claims.SingleOrDefault(x => x.Type == "sliding_exp");
+        var exp = principal.Claims.SingleOrDefault(x => x.Type == JwtClaimNames.SlidingExpirationTime);
         return exp is null
             ? null
             : LocalTimeConverter.UnixToLocal(long.Parse(exp.Value));

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Headers;
 using Solo.Butler.Api.Common;
+using Solo.Butler.Common.WellKnown;
 
 namespace Solo.Butler.Extensions;
 
@@ -14,7 +15,7 @@ public static class RequestCookiesExtensions
         AuthorizationContext context, string? cookieName = null)
     {
         var container = new CookieContainer();
-        container.Add(uri, new Cookie(cookieName ?? "solo_authToken", context.Token));
+        container.Add(uri, new Cookie(cookieName ?? CustomCookies.CommonAuthToken, context.Token));
 
         // Adds a separate cookie header rather than merging with any existing one.
         headers.Add("cookie", container.GetCookieHeader(uri));

@@ -1,6 +1,7 @@
 using System.IdentityModel.Tokens.Jwt;
 using Microsoft.AspNetCore.Http;
 using Microsoft.IdentityModel.Tokens;
+using Solo.Butler.Common.WellKnown;
 
 namespace Solo.Butler.Extensions;
 
@@ -15,7 +16,7 @@ public static class ResponseCookiesExtensions
         var validator = new JwtSecurityTokenHandler();
         var e = await validator.ValidateTokenAsync(token, parameters);
         // Throws if the validated claims lack exactly one "exp" entry or it is not an integer.
-        DateTime exp =  LocalTimeConverter.UnixToLocal(long.Parse(e.Claims.Single(x => x.Key == "exp").Value.ToString()!));
+        DateTime exp =  LocalTimeConverter.UnixToLocal(long.Parse(e.Claims.Single(x => x.Key == JwtClaimNames.Exp).Value.ToString()!));
         
         self.Append(cookieName, token, new CookieOptions
         {
@@ -34,9 +35,9 @@ public static class ResponseCookiesExtensions
     {
         var validator = new JwtSecurityTokenHandler();
         var e = await validator.ValidateTokenAsync(token, parameters);
-        DateTime exp =  LocalTimeConverter.UnixToLocal(long.Parse(e.Claims.Single(x => x.Key == "exp").Value.ToString()!));
+        DateTime exp =  LocalTimeConverter.UnixToLocal(long.Parse(e.Claims.Single(x => x.Key == JwtClaimNames.Exp).Value.ToString()!));
         
-        self.Append("fnwwSAaNGU6XNEvnXlnxHA_authToken", token, new CookieOptions
+        self.Append(CustomCookies.ButlerAuthToken, token, new CookieOptions
         {
             HttpOnly = true, 
             SameSite = SameSiteMode.Strict, 
@@ -54,7 +55,7 @@ public static class ResponseCookiesExtensions
         var e = validator.ValidateToken(token, parameters, out var securityToken);
         var exp =  e.GetExpirationTime();
         
-        self.Append("fnwwSAaNGU6XNEvnXlnxHA_authToken", token, new CookieOptions
+        self.Append(CustomCookies.ButlerAuthToken, token, new CookieOptions
         {
             HttpOnly = true, 
             SameSite = SameSiteMode.Strict, 

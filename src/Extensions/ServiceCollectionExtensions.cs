@@ -35,6 +35,7 @@ using Solo.Butler.Common.Time;
 using IJwtIdentityProvider = Solo.Butler.Common.Jwt.IJwtIdentityProvider;
 using IJwtValidationService = Solo.Butler.Common.Jwt.IJwtValidationService;
 using ISystemTime = Solo.Butler.Common.Time.ISystemTime;
+using Claims = Solo.Butler.Common.WellKnown.JwtClaimNames;
 using Solo.Butler.Authorization.SystemAccounts;
 namespace Solo.Butler.Extensions;
 
@@ -43,8 +44,8 @@ public static class ServiceCollectionExtensions
     public static IServiceCollection AddButlerPolicies(this IServiceCollection services)
     {
         services.AddAuthorizationBuilder()
-            .AddPolicy("UsersOnly", policy => { policy.RequireClaim("account_type", "User"); })
-            .AddPolicy("IntegrationAccountsOnly", policy => { policy.RequireClaim("account_type", "Integration"); });
+            .AddPolicy(ButlerPolicy.UsersOnly, policy => { policy.RequireClaim(Claims.AccountType, "User"); })
+            .AddPolicy(ButlerPolicy.IntegrationAccountsOnly, policy => { policy.RequireClaim(Claims.AccountType, "Integration"); });
 
         return services;
     }

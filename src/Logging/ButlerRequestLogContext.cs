@@ -1,5 +1,6 @@
 using System.Security.Claims;
 using System.Text.Json;
+using Solo.Butler.Common.WellKnown;
 
 namespace Solo.Butler.Logging;
 
@@ -21,9 +22,9 @@ public static class ButlerRequestLogContext
 
         var clientId = user.FindFirst("client_id")?.Value;
         // User id falls back in order: "user_id", then "sub", then the nameidentifier claim type.
-        var userId = user.FindFirst("user_id")?.Value
+        var userId = user.FindFirst(JwtClaimNames.UserId)?.Value
             ?? user.FindFirst("sub")?.Value
-            ?? user.FindFirst("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier")?.Value;
+            ?? user.FindFirst(ClaimTypes.NameIdentifier)?.Value;
 
         if (string.IsNullOrWhiteSpace(clientId) ||
             string.IsNullOrWhiteSpace(userId))
@@ -35,7 +36,7 @@ public static class ButlerRequestLogContext
         {
             // A missing "act" claim parses an empty string, which throws JsonException and so
             // yields null.
-            using var actService = JsonDocument.Parse(user.FindFirst("act")?.Value ?? string.Empty);
+            using var actService = JsonDocument.Parse(user.FindFirst(DelegationConstants.ActorClaim)?.Value ?? string.Empty);
             if (actService.RootElement.ValueKind != JsonValueKind.Object ||
                 !actService.RootElement.TryGetProperty("sub", out var actSub) ||
                 !string.Equals(actSub.GetString(), clientId, StringComparison.Ordinal))

@@ -24,7 +24,7 @@ public class AuthorizeAccountTypeAttribute : AuthorizationFilterAttributeBase
 		// A missing claim parses from an empty string and fails, so callers without an account
 		// type are forbidden; unparseable values are forbidden too.
 		if (!Enum.TryParse<AccountType>(user.FindFirst(Claims.AccountType)?.Value ?? string.Empty, out AccountType accountType)
-			|| !((ReadOnlySpan<AccountType>)_allowedAccountTypes).Contains(accountType))
+			|| !_allowedAccountTypes.Contains(accountType))
 		{
 			context.Result = new ForbidResult();
 		}

@@ -16,7 +16,6 @@ public sealed class AuthorizeByRolesAttribute : AuthorizeAttribute
 	{
 		// Roles are joined with commas, which ASP.NET Core reads as "any of these roles". A role
 		// name that itself contains a comma would be split in two.
-		var roles = allowedRoles.Select(x => x.ToString());
-		Roles = string.Join(",", roles);
+		Roles = string.Join(",", allowedRoles);
 	}
 }

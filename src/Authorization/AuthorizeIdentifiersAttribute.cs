@@ -20,7 +20,7 @@ public class AuthorizeIdentifiersAttribute : AuthorizationFilterAttributeBase
 		string value = user.FindFirst(Claims.UserId)?.Value;
 		// The user id match is exact and case-sensitive; a missing claim is forbidden, and an
 		// empty list forbids everyone.
-		if (value == null || !((ReadOnlySpan<string>)_allowedIds).Contains(value))
+		if (value == null || !_allowedIds.Contains(value))
 		{
 			context.Result = new ForbidResult();
 		}

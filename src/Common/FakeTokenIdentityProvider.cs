@@ -23,7 +23,7 @@ namespace Solo.Butler.Common
         {
             // Id, account type and roles come from settings; name, e-mail and login provider are
             // fixed here.
-            TokenIdentityInfo info = new TokenIdentityInfo()
+            return new TokenIdentityInfo()
             {
                 Id = bo.FakeUserDefaults.Id,
                 Username = "test",
@@ -32,8 +32,6 @@ namespace Solo.Butler.Common
                 AccountType = bo.FakeUserDefaults.AccountType,
                 Roles = bo.FakeUserDefaults.Roles,
             };
-
-            return info;
         }
     }
 }

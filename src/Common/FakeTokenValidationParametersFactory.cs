@@ -14,7 +14,7 @@ public sealed class FakeTokenValidationParametersFactory : ITokenValidationParam
     /// <param name="validateAudience">Не используется.</param>
     public TokenValidationParameters Create(bool validateLifetime = true, bool validateAudience = true)
     {
-        var tokenParameters = new TokenValidationParameters
+        return new TokenValidationParameters
         {
             ValidateLifetime = false,
             ValidateAudience = false,
@@ -25,7 +25,5 @@ public sealed class FakeTokenValidationParametersFactory : ITokenValidationParam
             RequireSignedTokens = false,
             RequireExpirationTime = false,
         };
-        
-        return tokenParameters;
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
-using System.Security.Claims;
 using System.Text.Json;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
@@ -20,9 +19,9 @@ public static class ServiceTokenAudienceValidator
     {
         var (tokenType, claims) = securityToken switch
         {
-            JwtSecurityToken jwt => ((string)jwt.Header.Typ, jwt.Claims),
-            JsonWebToken jsonWebToken => ((string)jsonWebToken.Typ, jsonWebToken.Claims),
-            _ => ((string)null, (IEnumerable<Claim>)null)
+            JwtSecurityToken jwt => (jwt.Header.Typ, jwt.Claims),
+            JsonWebToken jsonWebToken => (jsonWebToken.Typ, jsonWebToken.Claims),
+            _ => (null, null)
         };
 
         if (claims is null)

@@ -28,7 +28,7 @@ namespace Solo.Butler.Common
             // Every claim except roles is required: a missing claim throws on the null-forgiving
             // access, and a malformed user_id or unknown account_type throws from Guid.Parse or
             // Enum.Parse. No role claims give an empty array.
-            TokenIdentityInfo info = new TokenIdentityInfo()
+            return new TokenIdentityInfo()
             {
                 Id = Guid.Parse(identity.FindFirst(Claims.UserId)!.Value),
                 Username = identity.FindFirst(ClaimTypes.NameIdentifier)!.Value,
@@ -37,8 +37,6 @@ namespace Solo.Butler.Common
                 AccountType = Enum.Parse<AccountType>(identity.FindFirst(Claims.AccountType)!.Value),
                 Roles = identity.FindAll(ClaimTypes.Role).Select(x => x.Value).ToArray()
             };
-
-            return info;
         }
     }
 }

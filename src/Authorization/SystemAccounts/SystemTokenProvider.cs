@@ -70,11 +70,7 @@ internal sealed class SystemTokenProvider : ISystemTokenProvider
             // is cached.
             var token = await _cache.GetOrCreateAsync(
                 CacheTokenKey,
-                async _ =>
-                {
-                    var login = await LoginAsync(ct);
-                    return login;
-                });
+                async _ => await LoginAsync(ct));
 
             var principal = _jwtValidationService.GetPrincipalFromValidToken(token, true);
             // A token with 60 seconds or less left is renewed now, so callers never get one that

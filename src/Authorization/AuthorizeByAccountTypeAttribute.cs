@@ -36,7 +36,7 @@ public class AuthorizeByAccountTypeAttribute : Attribute, IAuthorizationFilter
 
 		// A missing claim, an unparsable value or a different type all give 403. Several such
 		// attributes on one target must all pass, so they act as AND, not OR.
-		if (!Enum.TryParse<AccountType>(user.FindFirst(Claims.AccountType)?.Value, out var hasRights) || hasRights != _allowedAccountType)
+		if (!Enum.TryParse<AccountType>(user.FindFirst(Claims.AccountType)?.Value, out var accountType) || accountType != _allowedAccountType)
 		{
 			context.Result = new Microsoft.AspNetCore.Mvc.ForbidResult();
 			return;

@@ -17,10 +17,10 @@ public class AuthorizeIdentifiersAttribute : AuthorizationFilterAttributeBase
 	protected override void Handle(AuthorizationFilterContext context)
 	{
 		ClaimsPrincipal user = context.HttpContext.User;
-		string value = user.FindFirst(Claims.UserId)?.Value;
+		string userId = user.FindFirst(Claims.UserId)?.Value;
 		// The user id match is exact and case-sensitive; a missing claim is forbidden, and an
 		// empty list forbids everyone.
-		if (value == null || !_allowedIds.Contains(value))
+		if (userId == null || !_allowedIds.Contains(userId))
 		{
 			context.Result = new ForbidResult();
 		}

@@ -8,11 +8,11 @@ namespace Solo.Butler.Common
 {
     internal sealed class FakeTokenIdentityProvider : ITokenIdentityProvider
     {
-        private ButlerOptions bo;
+        private ButlerOptions _butlerOptions;
 
         public FakeTokenIdentityProvider(ButlerOptions butlerOptions)
         {
-            bo = butlerOptions;
+            _butlerOptions = butlerOptions;
         }
 
         /// <summary>
@@ -25,12 +25,12 @@ namespace Solo.Butler.Common
             // fixed here.
             return new TokenIdentityInfo()
             {
-                Id = bo.FakeUserDefaults.Id,
+                Id = _butlerOptions.FakeUserDefaults.Id,
                 Username = "test",
                 Email = "test@example.ru",
                 LoginProvider = "Basic",
-                AccountType = bo.FakeUserDefaults.AccountType,
-                Roles = bo.FakeUserDefaults.Roles,
+                AccountType = _butlerOptions.FakeUserDefaults.AccountType,
+                Roles = _butlerOptions.FakeUserDefaults.Roles,
             };
         }
     }

@@ -20,9 +20,9 @@ namespace Solo.Butler.Common
         {
             // Passes false as the second flag; a null principal means the token did not pass and
             // yields null rather than an exception.
-            ClaimsPrincipal? identity = jwtService.GetPrincipalFromValidToken(jwt, false);
+            ClaimsPrincipal? principal = jwtService.GetPrincipalFromValidToken(jwt, false);
 
-            if (identity == null)
+            if (principal == null)
                 return null;
 
             // Every claim except roles is required: a missing claim throws on the null-forgiving
@@ -30,12 +30,12 @@ namespace Solo.Butler.Common
             // Enum.Parse. No role claims give an empty array.
             return new TokenIdentityInfo()
             {
-                Id = Guid.Parse(identity.FindFirst(Claims.UserId)!.Value),
-                Username = identity.FindFirst(ClaimTypes.NameIdentifier)!.Value,
-                Email = identity.FindFirst(ClaimTypes.Email)!.Value,
-                LoginProvider = identity.FindFirst(Claims.LoginProvider)!.Value,
-                AccountType = Enum.Parse<AccountType>(identity.FindFirst(Claims.AccountType)!.Value),
-                Roles = identity.FindAll(ClaimTypes.Role).Select(x => x.Value).ToArray()
+                Id = Guid.Parse(principal.FindFirst(Claims.UserId)!.Value),
+                Username = principal.FindFirst(ClaimTypes.NameIdentifier)!.Value,
+                Email = principal.FindFirst(ClaimTypes.Email)!.Value,
+                LoginProvider = principal.FindFirst(Claims.LoginProvider)!.Value,
+                AccountType = Enum.Parse<AccountType>(principal.FindFirst(Claims.AccountType)!.Value),
+                Roles = principal.FindAll(ClaimTypes.Role).Select(x => x.Value).ToArray()
             };
         }
     }

@@ -43,11 +43,11 @@ internal static class HttpResponseMessageExtensions
             // NullReferenceException, not a JsonException.
             return new Error(response.StatusCode, content!.Message);
         }
-        catch (JsonException ee)
+        catch (JsonException exception)
         {
             // An unparsable error body still yields an Error, keeping the status code and using
             // the parser message as text.
-            return new Error(response.StatusCode, ee.Message);
+            return new Error(response.StatusCode, exception.Message);
         }
     }
 

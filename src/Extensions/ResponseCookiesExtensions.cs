@@ -14,9 +14,9 @@ public static class ResponseCookiesExtensions
         string cookieName, string token)
     {
         var validator = new JwtSecurityTokenHandler();
-        var e = await validator.ValidateTokenAsync(token, parameters);
+        var validationResult = await validator.ValidateTokenAsync(token, parameters);
         // Throws if the validated claims lack exactly one "exp" entry or it is not an integer.
-        DateTime exp =  LocalTimeConverter.UnixToLocal(long.Parse(e.Claims.Single(x => x.Key == JwtClaimNames.Exp).Value.ToString()!));
+        DateTime exp =  LocalTimeConverter.UnixToLocal(long.Parse(validationResult.Claims.Single(x => x.Key == JwtClaimNames.Exp).Value.ToString()!));
         
         self.Append(cookieName, token, new CookieOptions
         {
@@ -34,8 +34,8 @@ public static class ResponseCookiesExtensions
         TokenValidationParameters parameters)
     {
         var validator = new JwtSecurityTokenHandler();
-        var e = await validator.ValidateTokenAsync(token, parameters);
-        DateTime exp =  LocalTimeConverter.UnixToLocal(long.Parse(e.Claims.Single(x => x.Key == JwtClaimNames.Exp).Value.ToString()!));
+        var validationResult = await validator.ValidateTokenAsync(token, parameters);
+        DateTime exp =  LocalTimeConverter.UnixToLocal(long.Parse(validationResult.Claims.Single(x => x.Key == JwtClaimNames.Exp).Value.ToString()!));
         
         self.Append(CustomCookies.ButlerAuthToken, token, new CookieOptions
         {
@@ -52,8 +52,8 @@ public static class ResponseCookiesExtensions
         var validator = new JwtSecurityTokenHandler();
         // Synchronous variant; ValidateToken throws on an invalid token, and expiry comes from the
         // principal's "exp" claim.
-        var e = validator.ValidateToken(token, parameters, out var securityToken);
-        var exp =  e.GetExpirationTime();
+        var principal = validator.ValidateToken(token, parameters, out var securityToken);
+        var exp =  principal.GetExpirationTime();
         
         self.Append(CustomCookies.ButlerAuthToken, token, new CookieOptions
         {

@@ -148,13 +148,13 @@ internal sealed class SystemTokenProvider : ISystemTokenProvider
                 },
                 ct);
 
-        var refreshResult = await response.ReadAsResultAsync<TokenResponse>(ct);
-        if (refreshResult.Failed)
+        var loginResult = await response.ReadAsResultAsync<TokenResponse>(ct);
+        if (loginResult.Failed)
         {
             throw new AuthenticationException(
-                $"Ошибка аутентификации сервисной учетной записи: {refreshResult.Error.Value.Message}");
+                $"Ошибка аутентификации сервисной учетной записи: {loginResult.Error.Value.Message}");
         }
 
-        return refreshResult.Value.Jwt;
+        return loginResult.Value.Jwt;
     }
 }
